@@ -1,0 +1,12 @@
+namespace SharedFunctions
+{
+    public class DatabaseInfo
+    {
+        public string Name { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

@@ -44,6 +44,7 @@ namespace SingleFeeder
 
         public const string Message_InvalidNumbersAddIn = "Die Lizenz dieser Datenbank ist ungültig.";
         public const string Message_InvalidNumbersAddIn_Header = "Lizenz";
+        public const string NumberWindow_MessageNotStored = "Die Nummer konnte nicht gespeichert werden.";
         public const string Message_UnknownErrorPleaseInformUs = "Es ist ein unbekannter Fehler aufgetreten. Bitte informieren Sie uns.";
     }
 }

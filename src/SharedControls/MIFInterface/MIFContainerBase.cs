@@ -54,13 +54,13 @@ namespace MIFInterface
                     xml.Position = 0;
                     foreach (XElement statements in XDocument.Load(xml).Root.Elements())
                     {
-                        mif.AppendLine(statements.Value);
+                        mif.Append(statements.Value).Append('\n');
                     }
                 }
             }
-            mif.AppendLine("<TextFlow");
+            mif.Append("<TextFlow\n");
             WriteParagraphs(mif);
-            mif.AppendLine(">");
+            mif.Append(">\n");
             return mif.ToString();
         }
 
@@ -71,20 +71,20 @@ namespace MIFInterface
         /// </summary>
         protected static void AppendPara(StringBuilder mif, string pgfTag, IEnumerable<KeyValuePair<string, string>> fontTagsAndTexts)
         {
-            mif.AppendLine(" <Para");
+            mif.Append(" <Para\n");
             if (!string.IsNullOrEmpty(pgfTag))
                 mif.AppendFormat("  <PgfTag `{0}'>\n", Escape(pgfTag));
-            mif.AppendLine("  <ParaLine");
+            mif.Append("  <ParaLine\n");
             foreach (var run in fontTagsAndTexts)
             {
                 if (run.Key != null)
                     mif.AppendFormat("   <Font <FTag `{0}'>>\n", Escape(run.Key));
                 mif.AppendFormat("   <String `{0}'>\n", Escape(run.Value));
                 if (run.Key != null)
-                    mif.AppendLine("   <Font <FTag `'>>");
+                    mif.Append("   <Font <FTag `'>>\n");
             }
-            mif.AppendLine("  >");
-            mif.AppendLine(" >");
+            mif.Append("  >\n");
+            mif.Append(" >\n");
         }
 
         /// <summary>

@@ -33,7 +33,40 @@ namespace SingleFeederSatellite
     public MainWindow()
     {
       InitializeComponent();
-    } 
+      if (Settings.Default.UpgradeRequired)
+      {
+        UpgradeSettings();
+      }
+      SetDatabaseDelegates();
+      SearchCombinationRadioButtons = new RadioButton[] { rbSearchExact, rbAnd, rbOr };
+      searchResults = new List<SearchResult>();
+      searchResultsObs = new ObservableCollection<SearchResult>();
+      searchResultsUC.TranslationItemsSource = searchResultsObs;
+      imgHelper = new SimpleImageHelper();
+      searchTimer = CreateTimer(300);
+      scrollTimer = CreateTimer(100);
+      focusTimer = CreateTimer(100);
+      listener = new SatelliteListener(Settings.Default.StrgNeeded, Settings.Default.AltNeeded, Settings.Default.ShiftNeeded, Settings.Default.AltGrNeeded, Settings.Default.SelectedFKey);
+      listener.HotkeyShowPress += listener_HotkeyShowPress;
+      listener.TextCaptured += listener_TextCaptured;
+      listener.AfterReset += listener_AfterReset;
+      sender = new SatelliteSender(BringClientWindowToTop, CheckClientWindow);
+      sender.Sent += sender_Sent;
+      nIcon = new System.Windows.Forms.NotifyIcon();
+      nIcon.DoubleClick += nIcon_DoubleClick;
+      InitTrayIcon(true);
+      if (!App.DoNotRestorePosition)
+      {
+        RestoreWindowPositionAndSizing();
+      }
+    }
+
+    private System.Windows.Threading.DispatcherTimer CreateTimer(int milliseconds)
+    {
+      var timer = new System.Windows.Threading.DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(milliseconds) };
+      timer.Tick += timer_Tick;
+      return timer;
+    }
     #endregion
 
     #region Member

@@ -8,13 +8,17 @@ namespace SingleFeeder
 {
     /// <summary>
     /// The search results: the translations on the left with their send buttons, the documents that hold them on the right.
+    /// The selection events are raised for the selections that the user makes, not for those that the setters make.
     /// </summary>
     public partial class UCSearchResults : UserControl
     {
+        private bool changingByCode;
+
         public event SelectionChangedEventHandler TranslationSelectionChanged;
         public event EventHandler<SelectionChangingButtonsEventArgs> TranslationSelectionChangingButtons;
         public event SelectionChangedEventHandler DocumentSelectionChanged;
         public event RoutedEventHandler TranslationButtonClick;
+        /// <summary>Raised with the button as sender, which the handler opens a menu on.</summary>
         public event RoutedEventHandler TranslationButton2Click;
         public event RoutedEventHandler TranslationRefreshButtonClick;
         public event RoutedEventHandler DocumentButtonClick;
@@ -42,7 +46,7 @@ namespace SingleFeeder
         public object SelectedTranslationItem
         {
             get { return lbTranslations.SelectedItem; }
-            set { lbTranslations.SelectedItem = value; }
+            set { ChangeByCode(() => lbTranslations.SelectedItem = value); }
         }
 
         public IList SelectedTranslationItems { get { return lbTranslations.SelectedItems; } }
@@ -50,7 +54,7 @@ namespace SingleFeeder
         public IEnumerable DocumentItemsSource
         {
             get { return lbDocuments.ItemsSource; }
-            set { lbDocuments.ItemsSource = value; }
+            set { ChangeByCode(() => lbDocuments.ItemsSource = value); }
         }
 
         public ItemCollection DocumentItems { get { return lbDocuments.Items; } }
@@ -58,7 +62,7 @@ namespace SingleFeeder
         public object SelectedDocumentItem
         {
             get { return lbDocuments.SelectedItem; }
-            set { lbDocuments.SelectedItem = value; }
+            set { ChangeByCode(() => lbDocuments.SelectedItem = value); }
         }
 
         public bool DocumentButtonIsEnabled
@@ -92,9 +96,23 @@ namespace SingleFeeder
             lbDocuments.ScrollIntoView(document);
         }
 
+        private void ChangeByCode(Action change)
+        {
+            changingByCode = true;
+            try
+            {
+                change();
+            }
+            finally
+            {
+                changingByCode = false;
+            }
+        }
+
         private void lbTranslations_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TranslationSelectionChanged?.Invoke(this, e);
+            if (!changingByCode)
+                TranslationSelectionChanged?.Invoke(this, e);
             var buttons = new SelectionChangingButtonsEventArgs();
             TranslationSelectionChangingButtons?.Invoke(this, buttons);
             btnTranslation.IsEnabled = buttons.EnableButton1;
@@ -103,7 +121,8 @@ namespace SingleFeeder
 
         private void lbDocuments_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            DocumentSelectionChanged?.Invoke(this, e);
+            if (!changingByCode)
+                DocumentSelectionChanged?.Invoke(this, e);
         }
 
         private void btnTranslation_Click(object sender, RoutedEventArgs e)

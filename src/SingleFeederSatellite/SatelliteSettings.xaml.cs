@@ -28,6 +28,7 @@ namespace SingleFeederSatellite
             tbPort.Text = Settings.Default.DbPort;
             tbUser.Text = Settings.Default.DbUser;
             pbPassword.Password = Settings.Default.DbPass;
+            cbDatabase.Text = Settings.Default.DbName;
             if (serverConnected)
             {
                 LoadDatabases(false);
@@ -50,9 +51,10 @@ namespace SingleFeederSatellite
         private void LoadDatabases(bool showMessage)
         {
             List<DatabaseInfo> databases;
+            string databaseName = cbDatabase.Text;
             SingleFeederDB.GetDatabaseList(tbServer.Text, tbPort.Text, tbUser.Text, pbPassword.Password, showMessage, out databases);
             cbDatabase.ItemsSource = databases.Select(database => database.Name).ToList();
-            cbDatabase.SelectedItem = Settings.Default.DbName;
+            cbDatabase.Text = databaseName;
         }
 
         /// <summary>
@@ -82,7 +84,7 @@ namespace SingleFeederSatellite
             Settings.Default.DbPort = tbPort.Text.Trim();
             Settings.Default.DbUser = tbUser.Text.Trim();
             Settings.Default.DbPass = pbPassword.Password;
-            Settings.Default.DbName = cbDatabase.SelectedItem as string ?? string.Empty;
+            Settings.Default.DbName = (cbDatabase.SelectedItem as string ?? cbDatabase.Text).Trim();
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)

@@ -29,6 +29,11 @@ namespace SingleFeederSatellite
         private static readonly Regex WhiteSpace = new Regex(@"\s+");
 
         /// <summary>
+        /// The last search text, the separators it was normalised with, and its normalised form: Search runs once per buffered text.
+        /// </summary>
+        private static Tuple<string, List<string>, string> lastSearch = Tuple.Create<string, List<string>, string>(null, null, null);
+
+        /// <summary>
         /// The entry shown when a search finds nothing.
         /// </summary>
         public static readonly SearchResult Empty = new SearchResult { SpanId = 0, Text = SharedTextResources.Satellite_NoResults };
@@ -113,7 +118,11 @@ namespace SingleFeederSatellite
         /// </summary>
         public bool Search(string search, SearchCombination combination)
         {
-            string normalized = NormalizeText(search);
+            var last = lastSearch;
+            var seperators = SeperationTester.Seperators;
+            if (last.Item1 != search || last.Item2 != seperators)
+                lastSearch = last = Tuple.Create(search, seperators, NormalizeText(search));
+            string normalized = last.Item3;
             if (normalized.Length == 0)
                 return false;
             if (combination == SearchCombination.Exact)

@@ -1610,9 +1610,9 @@ namespace SingleFeederSatellite
     {
       try
       {
-        showNumbersErr = false;
         if (!showNumbersTri.HasValue)
         {
+          showNumbersErr = false;
           var validator = new NumbersValidator(SingleFeederDB.DB.GetNumber, GetDbServer, GetDbName);
           NumbersDocument doc;
           if (!validator.GetNumbers(out doc))

@@ -5,6 +5,7 @@ namespace SingleFeeder
 {
     /// <summary>
     /// A message box that comes to the foreground, also when called from a background thread.
+    /// While the main window is visible, the box is owned by it and blocks it.
     /// </summary>
     public static class FGMessageBox
     {
@@ -17,6 +18,9 @@ namespace SingleFeeder
                 return (MessageBoxResult)dispatcher.Invoke(new Func<MessageBoxResult>(
                     () => Show(text, caption, button, image, defaultResult)));
             }
+            var owner = Application.Current != null ? Application.Current.MainWindow : null;
+            if (owner != null && owner.IsVisible)
+                return MessageBox.Show(owner, text, caption ?? SharedTextResources.Satellite_ProgramName, button, image, defaultResult);
             return MessageBox.Show(text, caption ?? SharedTextResources.Satellite_ProgramName, button, image, defaultResult,
                 MessageBoxOptions.DefaultDesktopOnly);
         }

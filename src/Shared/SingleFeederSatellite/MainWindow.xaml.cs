@@ -279,6 +279,7 @@ namespace SingleFeederSatellite
     private void ClearDocuments()
     {
       searchResultsUC.DocumentItemsSource = new string[0];
+      ShowParagraphsForDocument(null);
     }
 
     void listener_TextCaptured(object sender, EventArgs e)

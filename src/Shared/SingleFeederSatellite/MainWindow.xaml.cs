@@ -284,7 +284,7 @@ namespace SingleFeederSatellite
 
     void listener_TextCaptured(object sender, EventArgs e)
     {
-      if (!TextBoxInput)
+      if (!TextBoxInput && Showing)
       {
         RestoreIfMinimized();
         SearchText = listener.CapturedText;

@@ -841,7 +841,7 @@ namespace SingleFeederSatellite
     void bgwSearch_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       SearchArguments searchArguments = e.Result as SearchArguments;
-      if (searchArguments != null && searchArguments.Text != SearchText)
+      if (searchArguments != null && searchArguments.Text != SearchText && ValidateSearchText())
       {
         SearchAsync();
       }

@@ -92,13 +92,14 @@ namespace SingleFeederSatellite
 		/// </summary>
 		public bool TestConnection(out bool serverConnected)
 		{
-			bool serverConnectedX = false, dbConnected = false;
+			bool dbConnected = false;
+			serverConnected = false;
 			int dbVersion = 0;
 
 			if (!string.IsNullOrEmpty(Settings.Default.DbServer))
 			{
 				OtherSharedCommands.TryConnectDatabase(Settings.Default.DbServer, Settings.Default.DbPort, Settings.Default.DbUser, Settings.Default.DbPass,
-					Settings.Default.DbName, out serverConnectedX, out dbConnected, out dbVersion, false);
+					Settings.Default.DbName, out serverConnected, out dbConnected, out dbVersion, false);
 			}
 
 			if (string.IsNullOrEmpty(Settings.Default.DbServer))
@@ -106,7 +107,7 @@ namespace SingleFeederSatellite
 				FGMessageBox.Show(string.Format(SharedTextResources.Satellite_MessageNoConnectionParams, Settings.Default.DbServer),
 						null, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
 			}
-			else if (!serverConnectedX)
+			else if (!serverConnected)
 			{
 				FGMessageBox.Show(string.Format(SharedTextResources.Satellite_MessageCantConnectServer, Settings.Default.DbServer),
 						null, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
@@ -127,8 +128,7 @@ namespace SingleFeederSatellite
 						null, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
 			}
 
-			serverConnected = serverConnectedX;
-			return serverConnected && dbConnected != false && dbVersion >= 100101;
+			return serverConnected && dbConnected && dbVersion >= 100101;
 		}
 
 		#region connect/reset
@@ -275,7 +275,7 @@ namespace SingleFeederSatellite
             return 1;
         }
 
-        public int ExecuteSql(String sql, int[] retunNums, ref List<String> result)
+        public int ExecuteSql(String sql, int[] returnNums, ref List<String> result)
         {
             throw new NotSupportedException();
         }
@@ -378,7 +378,7 @@ namespace SingleFeederSatellite
 
         public bool ExecuteNonQueryWithParams(string command, DbParameter[] @params, ref int result)
         {
-            var insertedId = 42l;
+            long insertedId = 0;
             return this.ExecuteNonQueryWithParams(command, @params, ref result, ref insertedId);
         }
 
@@ -741,7 +741,7 @@ ORDER BY dp.paranum, pt.pos",
 		foreach(var value in values)
 	    {
                 String paraunique = value[0] as String;
-                Int32 strId = (Int32) value[1];
+                Int32 translationSetId = (Int32) value[1];
 
 		int? spanId = value[6] as int?;
 
@@ -769,14 +769,14 @@ ORDER BY dp.paranum, pt.pos",
 				}
                 }
 
-                paragraphsAndTranslationSets[paraunique].Add(strId);
+                paragraphsAndTranslationSets[paraunique].Add(translationSetId);
 
 			    if (spanId != null)
                 {
                 int spanIdReal = (int)spanId;
-                if(!spanIds.ContainsKey(strId))
+                if(!spanIds.ContainsKey(translationSetId))
                 {
-                    spanIds.Add(strId, spanIdReal);
+                    spanIds.Add(translationSetId, spanIdReal);
                 }
 
                 if(!spanTexts.ContainsKey(spanIdReal))

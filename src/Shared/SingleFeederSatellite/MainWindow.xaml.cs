@@ -459,8 +459,8 @@ namespace SingleFeederSatellite
         {
           if (showing)
           {
-            bool databaseMissing;
-            WorkingConnection = SingleFeederDB.DB.TestConnection(out databaseMissing);
+            bool serverConnected;
+            WorkingConnection = SingleFeederDB.DB.TestConnection(out serverConnected);
             if (WorkingConnection)
             {
               Guid id = SingleFeederDB.DB.GetDatabaseId(false);
@@ -487,7 +487,7 @@ namespace SingleFeederSatellite
             }
             else
             {
-              var settings = new SatelliteSettings(this, databaseMissing);
+              var settings = new SatelliteSettings(this, serverConnected);
               settings.ShowDialog();
             }
           }
@@ -643,15 +643,15 @@ namespace SingleFeederSatellite
           {
             if (parts == null)
             {
-              bool aliasFound = false;
-              var text = searchResult.GetOutputText(ref aliasFound);
+              bool notFound = false;
+              var text = searchResult.GetOutputText(ref notFound);
               parts = new List<ParagraphSearchResultPart>() { 
                   new ParagraphSearchResultPart()
                   {
                     SpanId = searchResult.SpanId,
                     Text = text,
                     TranslationSetId = paragraphStyle.TranslationSetId,
-                    IsNotFound = aliasFound
+                    IsNotFound = notFound
                   }
                 };
             }
@@ -682,8 +682,8 @@ namespace SingleFeederSatellite
           }
           else if (paragraphStyle == null || paragraphStyle.TranslationSetId <= 0)
           {
-            bool aliasFound = false;
-            paragraphs = new HtmlElement[] { new SatelliteSpan(searchResult.GetOutputText(ref aliasFound), true) { IsNotFound = aliasFound } };
+            bool notFound = false;
+            paragraphs = new HtmlElement[] { new SatelliteSpan(searchResult.GetOutputText(ref notFound), true) { IsNotFound = notFound } };
           }
         }
 
@@ -1050,22 +1050,22 @@ namespace SingleFeederSatellite
           SearchResult result = searchResultsUC.SelectedTranslationItem as SearchResult;
           if (result != null)
           {
-            var ctx = search.GetParagraphsOfDocument(item, result);
-            if (ctx.Count == 0)
+            var paragraphs = search.GetParagraphsOfDocument(item, result);
+            if (paragraphs.Count == 0)
             {
               lbParagraphs.Items.Add(SharedTextResources.SFSatelliteMainWindow_NoPreview);
             }
 
-            foreach (ParagraphSearchResult ctResult in ctx)
+            foreach (ParagraphSearchResult paragraph in paragraphs)
             {
               TextBlock block = new TextBlock()
               {
-                Tag = ctResult,
+                Tag = paragraph,
               };
               block.MouseLeftButtonDown += paraTextBlock_MouseLeftButtonDown;
-              bool hasSpan = ctResult.Parts.Count(part => part.IsSearchSpan) > 0;
+              bool hasSpan = paragraph.Parts.Count(part => part.IsSearchSpan) > 0;
 
-              foreach (ParagraphSearchResultPart part in ctResult.Parts)
+              foreach (ParagraphSearchResultPart part in paragraph.Parts)
               {
                 String text = part.Text;
 
@@ -1083,7 +1083,7 @@ namespace SingleFeederSatellite
               }
               if (hasSpan)
               {
-                ctResult.HighlightIndex = ++ctHighlightSpans;
+                paragraph.HighlightIndex = ++ctHighlightSpans;
               }
               block.TextWrapping = TextWrapping.Wrap;
               block.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;

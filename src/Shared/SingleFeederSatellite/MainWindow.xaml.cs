@@ -88,7 +88,6 @@ namespace SingleFeederSatellite
     private RadioButton[] SearchCombinationRadioButtons;
     private List<SearchResult> searchResults;
     private ObservableCollection<SearchResult> searchResultsObs;
-    private SearchResult compareTestFirst;
     private Guid databaseId;
     private HashSet<int> ignoreDocumentIds;
     #endregion
@@ -447,7 +446,7 @@ namespace SingleFeederSatellite
       int length = GetWindowTextLength(pointer);
       StringBuilder sb = new StringBuilder(length + 1);
 
-      int foregroundTitle = GetWindowText(pointer, sb, sb.Capacity);
+      GetWindowText(pointer, sb, sb.Capacity);
       Title = string.Format(SharedTextResources.Satellite_BaseTitle, sb);
     }
 
@@ -1021,8 +1020,6 @@ namespace SingleFeederSatellite
     {
       try
       {
-        SearchResult first = searchResultsUC.TranslationItemsSource.OfType<SearchResult>().FirstOrDefault();
-        compareTestFirst = first;
         lbParagraphs.Items.Clear();
 
         int ctHighlightSpans = 0;
@@ -1335,9 +1332,8 @@ namespace SingleFeederSatellite
             menuItems.Add(item);
           }
 
-          foreach (var child in menuItems)
+          foreach (MenuItem item in menuItems)
           {
-            MenuItem item = child;
             item.Click += StyleItemClick;
             menuOrMenuItem.Items.Add(item);
           }
@@ -1431,9 +1427,8 @@ namespace SingleFeederSatellite
       try
       {
         TreeViewItemMultiSelect tvi = sender as TreeViewItemMultiSelect;
-        TreeViewItemMultiSelect tviFinal = tvi;
         PictureNode node;
-        if (tvi != null && ((node = tviFinal.Tag as PictureNode) != null))
+        if (tvi != null && ((node = tvi.Tag as PictureNode) != null))
         {
           BackgroundWorker bgw = new BackgroundWorker();
           bgw.DoWork += bgwSendPicture_DoWork;
@@ -1499,9 +1494,8 @@ namespace SingleFeederSatellite
       try
       {
         TreeViewItemMultiSelect tvi = trvPictures.SelectedItem as TreeViewItemMultiSelect;
-        TreeViewItemMultiSelect tviFinal = tvi;
         PictureNode node;
-        if (tvi != null && ((node = tviFinal.Tag as PictureNode) != null))
+        if (tvi != null && ((node = tvi.Tag as PictureNode) != null))
         {
           imgPicPreview.Source = imgHelper.GetPreviewImage(node.Id, SingleFeederDB.DB.GetPreviewPictureData);
         }

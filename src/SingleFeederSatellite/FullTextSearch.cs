@@ -54,13 +54,13 @@ namespace SingleFeederSatellite
             try
             {
                 Dictionary<int, string> sentences;
-                Dictionary<int, HashSet<int>> segmentMatchLists, statusLists;
+                Dictionary<int, HashSet<int>> translationSetLists, statusLists;
                 Dictionary<int, int> translatedSentenceIds;
                 Dictionary<int, string> translatedSentences;
 
                 SingleFeederDB.DB.GetAllSentences(
                     out sentences,
-                    out segmentMatchLists,
+                    out translationSetLists,
                     out statusLists,
                     out translatedSentenceIds,
                     out translatedSentences);
@@ -82,7 +82,7 @@ namespace SingleFeederSatellite
                         SpanId = spanId,
                         Text = text,
                         SearchText = SearchResult.NormalizeText(text),
-                        TranslationSetIds = segmentMatchLists[spanId].ToList(),
+                        TranslationSetIds = translationSetLists[spanId].ToList(),
                         StatusIds = statusLists[spanId].ToList(),
                         SpanIdOutputLanguage = translatedSpanId,
                         TextOutputLanguage = translatedText
@@ -134,7 +134,7 @@ namespace SingleFeederSatellite
 
         private static List<SearchResultSpanStyle> ConvertSpanStyles(List<object[]> spanStylesDb)
         {
-            var spanStylesList = spanStylesDb.Select(
+            return spanStylesDb.Select(
                 style => new SearchResultSpanStyle
                 {
                     TranslationSetId = (int)style[0],
@@ -145,7 +145,6 @@ namespace SingleFeederSatellite
                     FieldValue = style[5] as string,
                     DocxDocumentId = (int)style[6],
                 }).ToList();
-            return spanStylesList;
         }
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -156,9 +155,8 @@ namespace SingleFeederSatellite
             else
             {
                 texts = new List<SearchResult>();
-                MessageBoxImage messageBoxImage = MessageBoxImage.Hand;
                 FGMessageBox.Show(SingleFeeder.SharedTextResources.Satellite_MessageErrorFulltextSearchUpdate,
-                    null, MessageBoxButton.OK, messageBoxImage, MessageBoxResult.OK);
+                    null, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
             }
 
             mainWindow.buttonUpdate.Content = SingleFeeder.SharedTextResources.SFSatelliteFullTextSearch_btnUpdate;
@@ -198,7 +196,7 @@ namespace SingleFeederSatellite
             }
         }
 
-        public List<SearchResult> Search(string search, SearchCombination combinaton)
+        public List<SearchResult> Search(string search, SearchCombination combination)
         {
             docResults = null;
             LastHighlightSpanId = -1;
@@ -206,7 +204,7 @@ namespace SingleFeederSatellite
             var results = new List<SearchResult>();
             if (!string.IsNullOrEmpty(search))
             {
-                results = texts.Where(result => (result.Search(search, combinaton))).ToList();
+                results = texts.Where(result => (result.Search(search, combination))).ToList();
                 results.Sort(new SearchResultComparer(search));
             }
             return results;
